@@ -1,0 +1,29 @@
+using ZallaDor.eSojka.Common;
+
+using NUnit.Framework;
+
+namespace ZallaDor.eSojka.Common
+{
+	/// <summary>
+	/// Výčet testovacích metod nad třídou HWKlíč.
+	/// </summary>
+	[TestFixture]
+	public class HWKey_Test
+	{
+		/// <summary>
+		/// Metoda ověřuje, že generuje stejný HW klíč.
+		/// </summary>
+		[Test]
+		public void Zjisti_KontrolaGenerováníStejnéhoKlíče()
+		{
+			HWKlíč.délkaKlíče = 5;
+			byte[] klík1 = HWKlíč.Generuj();
+			for (int i = 1; i< 2000; i++)
+			{
+				byte[] klík2 = HWKlíč.Generuj();
+				for (int j = 0; j < klík1.Length; j++)
+					Assertion.AssertEquals((int)klík1[j], (int)klík2[j]);
+			}
+		}
+	}
+}
