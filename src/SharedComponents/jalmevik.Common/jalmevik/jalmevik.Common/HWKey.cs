@@ -126,7 +126,7 @@ namespace ZallaDor.eSojka.Common
 			UInt32 FileSystemProperties = 0;
 			UInt32 n;
 			
-			string MyDiskC = Path.GetPathRoot(System.Environment.SystemDirectory);
+			string MyDiskC = Path.GetPathRoot(System.Environment.SystemDirectory + Path.DirectorySeparatorChar);
 			long Result = GetVolumeInformation(
 				MyDiskC,
 				VolumeNameBuffer,
