@@ -28,20 +28,20 @@ namespace ZallaDor.eSojka.Common
         [Test]
         public void ProduktovýKlíč_TestMinDélkaKlíče()
         {
-            ProduktovýKlíč.délkaKlíče = 1;
+            ProduktovýKlíč.délkaKlíče = 5;
         }
 
         [Test]
         public void AktivačníKlíč_TestUloženéHondoty()
         {
-            ProduktovýKlíč.délkaKlíče = 4;
-            Assertion.AssertEquals(ProduktovýKlíč.délkaKlíče, 4);
+            ProduktovýKlíč.délkaKlíče = 6;
+            Assertion.AssertEquals(ProduktovýKlíč.délkaKlíče, 6);
         }
 
         [Test]
         public void ProduktovýKlíč_TestGenerujMin()
         {
-            ProduktovýKlíč.délkaKlíče = 1;
+            ProduktovýKlíč.délkaKlíče = 5;
             byte[] produktovýKlíč = ProduktovýKlíč.Generuj();
             Assertion.Assert("Neodpovídá délka vygenerovaného produktového klíče s property délkaKlíče", ProduktovýKlíč.délkaKlíče == produktovýKlíč.Length);
         }
@@ -83,7 +83,7 @@ namespace ZallaDor.eSojka.Common
         [Test] 
         public void ProduktovýKlíč_TestToLongAZpátkyToByteArray()
         {
-            for (int a = 1; a < 9; a++)
+            for (int a = 5; a < 9; a++)
             {
                 ProduktovýKlíč.délkaKlíče = a;
                 byte[] pole = ProduktovýKlíč.Generuj();

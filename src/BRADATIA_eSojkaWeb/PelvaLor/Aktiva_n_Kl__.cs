@@ -296,6 +296,17 @@ namespace ZallaDor.eSojka.Common
 		[Test]
 		public void AktivačníKlíč_TestTamAZpátky()
 		{
+			byte[] produktovýKlíč = ProduktovýKlíč.Generuj();
+			byte[] hwKlíč = HWKlíč.Generuj();
+			byte[] dekódovanýProduktovýKlíč;
+			byte[] dekódovanýHWKlíč;
+
+			AktivačníKlíč.délkaKlíče = produktovýKlíč.Length + hwKlíč.Length + 3;
+			string aktivačníKlíč = AktivačníKlíč.Vytvoř(produktovýKlíč, hwKlíč);
+			AktivačníKlíč.Dekóduj(aktivačníKlíč, out dekódovanýProduktovýKlíč, out dekódovanýHWKlíč);
+
+			Assert.AreEqual(produktovýKlíč, dekódovanýProduktovýKlíč);
+			Assert.AreEqual(hwKlíč, dekódovanýHWKlíč);
 		}
 	}
 	#endregion //Testy

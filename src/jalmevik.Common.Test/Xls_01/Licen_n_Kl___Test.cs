@@ -54,8 +54,8 @@ namespace ZallaDor.eSojka.Common
 		[Test]
 		public void LicenčníKlíč_TestUloženéHondoty()
 		{
-			LicenčníKlíč.délkaKlíče = 7;
-			Assertion.AssertEquals(LicenčníKlíč.délkaKlíče, 7);
+			LicenčníKlíč.délkaKlíče = 10;
+			Assertion.AssertEquals(LicenčníKlíč.délkaKlíče, 10);
 		}
 
 		/// <summary>
@@ -121,6 +121,38 @@ namespace ZallaDor.eSojka.Common
 				"Dekryptovaný počet licencí neodpovídá datům, která byla zakryptovaná.",
 				(int)početLicencí, 1);
 
+		}
+
+		/// <summary>
+		/// Dekryptování s jiným ochranným kódem a s jiným HW klíčem licenční klíč odmítne.
+		/// </summary>
+		[Test]
+		public void Test_DekryptujSJinýmKódemAHWKlíčem()
+		{
+			byte[] hwKlíč = HWKlíč.Generuj();
+			byte[] jinýHWKlíč = new byte[hwKlíč.Length];
+			for (int i = 0; i < hwKlíč.Length; i++)
+				jinýHWKlíč[i] = (byte)~hwKlíč[i];
+			byte[] produktovýKlíč = ProduktovýKlíč.Generuj();
+
+			LicenčníKlíč.délkaKlíče = LicenčníKlíč.maxDélkaKlíče;
+			byte[] licenčníKlíč = LicenčníKlíč.Vytvoř(872384682, 1, "eSojka", produktovýKlíč, hwKlíč);
+			try
+			{
+				LicenčníKlíč.DekryptujLicenčníData(licenčníKlíč, produktovýKlíč, hwKlíč, "eSojkA");
+				Assert.Fail("Licenční klíč s jiným ochranným kódem byl přijat.");
+			}
+			catch (ApplicationException)
+			{
+			}
+			try
+			{
+				LicenčníKlíč.DekryptujLicenčníData(licenčníKlíč, produktovýKlíč, jinýHWKlíč, "eSojka");
+				Assert.Fail("Licenční klíč s jiným HW klíčem byl přijat.");
+			}
+			catch (ApplicationException)
+			{
+			}
 		}
 	}
 }
