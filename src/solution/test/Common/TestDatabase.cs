@@ -16,7 +16,7 @@ namespace ZallaDor.eSojka.Common.Test
 
 		internal static void Create()
 		{			
-			StreamReader sr = new StreamReader("..\\..\\src\\db_structure.sql",Encoding.GetEncoding(1250));
+			StreamReader sr = new StreamReader("..\\..\\src\\db_structure.sql".Replace('\\', Path.DirectorySeparatorChar),Encoding.GetEncoding(1250));
 			string cmdText=sr.ReadToEnd();			
 			string[] cmdArray = cmdText.Replace("\r\nGO","~").Split('~');
 			TestDatabase.ExecuteCommand(cmdArray,false);
