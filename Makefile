@@ -1,16 +1,17 @@
-# Builds the library ZallaDor.eSojka.Common for .NET Framework 4.8 with Mono's compiler,
-# the kernel32 stand-in and the test assembly, and runs the tests with NUnit 2.6.
+# Builds the library ZallaDor.eSojka.Common for .NET Framework 4.8 with Mono's compiler, the
+# stand-ins of stubs/ and the test assembly, and runs the tests with NUnit 2.6.
 MCS = mcs -sdk:4.8-api -nologo -codepage:utf8 -warn:0
 NUNIT = /usr/lib/cli/nunit.framework-2.6.3/nunit.framework.dll
-OUT = build
+OUT = build/bin/net48
 LIB = $(OUT)/ZallaDor.eSojka.Common.dll
 TESTLIB = $(OUT)/ZallaDor.eSojka.Common.Test.dll
+# TestDatabase reads ..\..\src\db_structure.sql from the tests' folder, as from src/solution/test/Common
+SCHEMA = build/src/db_structure.sql
 
-TEST_FILES = $(shell find src -name '*Test*.cs') $(wildcard src/solution/test/*/*.cs)
-TEST_SRC = $(filter-out %/Test.cs %/TestDatabase.cs,$(TEST_FILES)) stubs/nunit/Assertion.cs
-LIB_SRC = $(filter-out $(TEST_FILES),$(shell find src -name '*.cs'))
+TEST_SRC = $(shell find src -name '*Test*.cs' -o -path 'src/solution/test/*.cs') stubs/nunit/Assertion.cs
+LIB_SRC = $(filter-out $(TEST_SRC),$(shell find src -name '*.cs'))
 
-all: $(LIB) $(LIB).config $(OUT)/libkernel32.so $(TESTLIB)
+all: $(LIB) $(LIB).config $(OUT)/libkernel32.so $(TESTLIB) $(SCHEMA) $(OUT)/SqlServerStandIn.exe
 
 $(LIB): $(LIB_SRC)
 	@mkdir -p $(OUT)
@@ -27,10 +28,18 @@ $(OUT)/libkernel32.so: stubs/kernel32/kernel32.c
 $(TESTLIB): $(TEST_SRC) $(LIB)
 	$(MCS) -target:library -out:$@ -r:System.Data -r:$(NUNIT) -r:$(LIB) $(TEST_SRC)
 
+$(SCHEMA): src/solution/src/db_structure.sql
+	@mkdir -p $(@D)
+	cp $< $@
+
+$(OUT)/SqlServerStandIn.exe: $(wildcard stubs/sqlserver/*.cs)
+	@mkdir -p $(OUT)
+	$(MCS) -out:$@ $^
+
 test: all
-	cd $(OUT) && nunit-console -nologo -noresult ZallaDor.eSojka.Common.dll ZallaDor.eSojka.Common.Test.dll
+	stubs/run-with-standins.sh nunit-console -nologo -noresult $(LIB) $(TESTLIB)
 
 clean:
-	rm -rf $(OUT)
+	rm -rf build
 
 .PHONY: all test clean
