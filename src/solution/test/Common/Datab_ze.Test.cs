@@ -22,7 +22,7 @@ namespace ZallaDor.eSojka.Common.Test
 		/// <summary>
 		/// Produkt s ochranným kódem a třemi vlastnostmi, prodej se dvěma z nich.
 		/// </summary>
-		private Prodej VložProdejSVlastnostmi()
+		internal static Prodej VložProdejSVlastnostmi(Databáze db)
 		{
 			Produkt produkt = new Produkt("eSojka", false);
 			produkt.OchrannýKód = "SOJKA";
@@ -45,7 +45,7 @@ namespace ZallaDor.eSojka.Common.Test
 		{
 			Assert.AreEqual(0, db.VraťPočetProduktů());
 			Assert.AreEqual(0, db.VraťPočetProdejů());
-			long klíč = VložProdejSVlastnostmi().ProduktovýKlíč.ToLong();
+			long klíč = VložProdejSVlastnostmi(db).ProduktovýKlíč.ToLong();
 			db.VložProdukt(new Produkt("garCamel", true));
 			Assert.AreEqual(2, db.VraťPočetProduktů());
 			Assert.AreEqual(1, db.VraťPočetProdejů());
@@ -56,7 +56,7 @@ namespace ZallaDor.eSojka.Common.Test
 		[Test]
 		public void Test_LicenčníDataProdeje()
 		{
-			long klíč = VložProdejSVlastnostmi().ProduktovýKlíč.ToLong();
+			long klíč = VložProdejSVlastnostmi(db).ProduktovýKlíč.ToLong();
 			Assert.AreEqual(3u | 6u, db.VypočítejLicenčníData(klíč));
 			Assert.AreEqual(4, db.ZjistiPočetLicencí(klíč));
 			Assert.AreEqual("SOJKA", db.ZjistiOchrannýKód(klíč));
@@ -66,8 +66,10 @@ namespace ZallaDor.eSojka.Common.Test
 		public void Test_PřihlášeníJménemAHeslem()
 		{
 			Databáze sHeslem = new Databáze("(local)", "eSojka", "sojka", "heslo");
-			sHeslem.VložProdukt(new Produkt("eSojka", false));
-			Assert.AreEqual(1, db.VraťPočetProduktů());
+			Produkt produkt = new Produkt("eSojka", false);
+			produkt.Poznámka = "Strýček Skrblík";
+			sHeslem.VložProdukt(produkt);
+			Assert.AreEqual(new Produkt[] {produkt}, db.NačtiProdukty());
 		}
 
 		[Test]
