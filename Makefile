@@ -1,5 +1,5 @@
 # Builds the library ZallaDor.eSojka.Common for .NET Framework 4.8 with Mono's compiler, the
-# stand-ins of stubs/ and the test assembly, and runs the tests with NUnit 2.6.
+# stand-ins of stubs/, the test assembly and the example, and runs the tests with NUnit 2.6.
 MCS = mcs -sdk:4.8-api -nologo -codepage:utf8 -warn:0
 NUNIT = /usr/lib/cli/nunit.framework-2.6.3/nunit.framework.dll
 OUT = build/bin/net48
@@ -9,9 +9,10 @@ TESTLIB = $(OUT)/ZallaDor.eSojka.Common.Test.dll
 SCHEMA = build/src/db_structure.sql
 
 TEST_SRC = $(shell find src -name '*Test*.cs' -o -path 'src/solution/test/*.cs') stubs/nunit/Assertion.cs
-LIB_SRC = $(filter-out $(TEST_SRC),$(shell find src -name '*.cs'))
+EXAMPLE_SRC = $(wildcard src/solution/example/*.cs)
+LIB_SRC = $(filter-out $(TEST_SRC) $(EXAMPLE_SRC),$(shell find src -name '*.cs'))
 
-all: $(LIB) $(LIB).config $(OUT)/libkernel32.so $(TESTLIB) $(SCHEMA) $(OUT)/SqlServerStandIn.exe
+all: $(LIB) $(LIB).config $(OUT)/libkernel32.so $(TESTLIB) $(SCHEMA) $(OUT)/SqlServerStandIn.exe $(OUT)/Priklad.exe
 
 $(LIB): $(LIB_SRC)
 	@mkdir -p $(OUT)
@@ -36,10 +37,16 @@ $(OUT)/SqlServerStandIn.exe: $(wildcard stubs/sqlserver/*.cs)
 	@mkdir -p $(OUT)
 	$(MCS) -out:$@ $^
 
+$(OUT)/Priklad.exe: $(EXAMPLE_SRC) $(LIB)
+	$(MCS) -out:$@ -r:System.Data -r:$(LIB) $(EXAMPLE_SRC)
+
 test: all
 	stubs/run-with-standins.sh nunit-console -nologo -noresult $(LIB) $(TESTLIB)
+
+example: all
+	stubs/run-with-standins.sh mono $(OUT)/Priklad.exe
 
 clean:
 	rm -rf build
 
-.PHONY: all test clean
+.PHONY: all test example clean
