@@ -248,7 +248,7 @@ namespace SqlServerStandIn
 			return vlastnosti.Where(x => prodejVlastnosti.Any(y => y.ProduktovyKlic == klíč && y.VlastnostId == x.Id));
 		}
 
-		void Nastav(Produkt produkt, Dictionary<string, object> p)
+		static void Nastav(Produkt produkt, Dictionary<string, object> p)
 		{
 			produkt.Nazev = (string)p["Nazev"];
 			produkt.Flags = Convert.ToBoolean(p["Flags"]);

@@ -180,7 +180,6 @@ namespace SqlServerStandIn
 			public bool Output;
 			public byte Type;
 			public int MaxLength;
-			public object Value;
 		}
 
 		static void Rpc(byte[] m, TokenWriter w)
@@ -202,9 +201,8 @@ namespace SqlServerStandIn
 					at += 1 + m[at] * 2;
 					p.Output = (m[at++] & 0x01) != 0;
 					p.Type = m[at++];
-					p.Value = ReadValue(m, ref at, p);
+					values[p.Name.TrimStart('@')] = ReadValue(m, ref at, p);
 					parameters.Add(p);
-					values[p.Name.TrimStart('@')] = p.Value;
 				}
 				results = database.Execute(procedure, values);
 			}
@@ -319,22 +317,9 @@ namespace SqlServerStandIn
 		{
 			if (type == 0xA7 || type == 0xE7)
 			{
-				byte[] text = value == null ? null : (type == 0xA7 ? ansi : Encoding.Unicode).GetBytes((string)value);
-				if (maxLength != 0xFFFF)
-				{
-					w.UInt16(text == null ? 0xFFFF : text.Length);
-					w.Bytes(text ?? new byte[0]);
-					return;
-				}
-				w.Bytes(BitConverter.GetBytes(text == null ? ulong.MaxValue : (ulong)text.Length));
-				if (text == null)
-					return;
-				if (text.Length > 0)
-				{
-					w.Int32(text.Length);
-					w.Bytes(text);
-				}
-				w.Int32(0);
+				byte[] text = value == null ? new byte[0] : (type == 0xA7 ? ansi : Encoding.Unicode).GetBytes((string)value);
+				w.UInt16(value == null ? 0xFFFF : text.Length);
+				w.Bytes(text);
 				return;
 			}
 			if (value == null)
