@@ -16,8 +16,9 @@ namespace ZallaDor.eSojka.Common.Test
 
 		internal static void Create()
 		{			
-			StreamReader sr = new StreamReader("..\\..\\src\\db_structure.sql".Replace('\\', Path.DirectorySeparatorChar),Encoding.GetEncoding(1250));
-			string cmdText=sr.ReadToEnd();			
+			string cmdText;
+			using (StreamReader sr = new StreamReader("..\\..\\src\\db_structure.sql".Replace('\\', Path.DirectorySeparatorChar),Encoding.GetEncoding(1250)))
+				cmdText=sr.ReadToEnd();			
 			string[] cmdArray = cmdText.Replace("\r\nGO","~").Split('~');
 			TestDatabase.ExecuteCommand(cmdArray,false);
 		}
