@@ -8,9 +8,9 @@ TESTLIB = $(OUT)/ZallaDor.eSojka.Common.Test.dll
 # TestDatabase reads ..\..\src\db_structure.sql from the tests' folder, as from src/solution/test/Common
 SCHEMA = build/src/db_structure.sql
 
-TEST_SRC = $(shell find src -name '*Test*.cs' -o -path 'src/solution/test/*.cs') stubs/nunit/Assertion.cs
+TEST_SRC = $(shell find src/solution/test -name '*.cs') stubs/nunit/Assertion.cs
 EXAMPLE_SRC = $(wildcard src/solution/example/*.cs)
-LIB_SRC = $(filter-out $(TEST_SRC) $(EXAMPLE_SRC),$(shell find src -name '*.cs'))
+LIB_SRC = $(shell find src/solution/src -name '*.cs')
 
 all: $(LIB) $(LIB).config $(OUT)/libkernel32.so $(TESTLIB) $(SCHEMA) $(OUT)/SqlServerStandIn.exe $(OUT)/Priklad.exe
 
