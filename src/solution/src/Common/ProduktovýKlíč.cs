@@ -19,7 +19,7 @@ namespace ZallaDor.eSojka.Common
             }
             set
             {
-                if (value > 4 && value < 9)
+                if (value >= minDélkaKlíče && value <= maxDélkaKlíče)
                 {
                     _délkaKlíče = value;
                 }
@@ -206,9 +206,7 @@ namespace ZallaDor.eSojka.Common
         /// <returns>Nový Produktový klíč</returns>
         public static Byte[] Generuj()
         {
-            Byte[] produktovýKlíč = GenerujProduktovýKlíč();
-                        
-            return produktovýKlíč;
+            return GenerujProduktovýKlíč();
         }
 
         #region konstruktor
