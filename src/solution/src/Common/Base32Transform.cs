@@ -80,14 +80,12 @@ namespace ZallaDor.eSojka.Common
 			int curByte = 0;
 			// ukazatel na aktuální pozici v bitovém poli 
 			byte position = 0;
-			int temp = 0;
 
 			for (int i = 0; i < base32Data.Length; i++)
 			{
-				temp = transformačníŘetězec.IndexOf(base32Data[i]);
-				if (temp == -1)
+				b = transformačníŘetězec.IndexOf(base32Data[i]);
+				if (b == -1)
 					throw new ArgumentException("Vstupní data nejsou v platném formátu Base32");
-				b = temp;
 				b <<= position; // Přesunu b na pozici v actual
 				actual += b; // Přiřadím b do actual
 				position += 0x05; // Použil jsem další byte
