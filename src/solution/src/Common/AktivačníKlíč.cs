@@ -287,7 +287,7 @@ namespace ZallaDor.eSojka.Common
 		}
 
 		[Test]
-		public void AktivačníKlíč_TestUloženéHondoty()
+		public void AktivačníKlíč_TestUloženéHodnoty()
 		{
 			AktivačníKlíč.délkaKlíče = 4;
 			Assert.AreEqual(AktivačníKlíč.délkaKlíče, 4);

@@ -17,12 +17,12 @@ namespace ZallaDor.eSojka.Common
 		public void Zjisti_KontrolaGenerováníStejnéhoKlíče()
 		{
 			HWKlíč.délkaKlíče = 5;
-			byte[] klík1 = HWKlíč.Generuj();
+			byte[] klíč1 = HWKlíč.Generuj();
 			for (int i = 1; i< 2000; i++)
 			{
-				byte[] klík2 = HWKlíč.Generuj();
-				for (int j = 0; j < klík1.Length; j++)
-					Assertion.AssertEquals((int)klík1[j], (int)klík2[j]);
+				byte[] klíč2 = HWKlíč.Generuj();
+				for (int j = 0; j < klíč1.Length; j++)
+					Assertion.AssertEquals((int)klíč1[j], (int)klíč2[j]);
 			}
 		}
 	}

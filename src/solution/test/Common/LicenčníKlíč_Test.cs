@@ -52,7 +52,7 @@ namespace ZallaDor.eSojka.Common
 		/// Ověření, že hodnota délky licenčního klíče je uložena.
 		/// </summary>
 		[Test]
-		public void LicenčníKlíč_TestUloženéHondoty()
+		public void LicenčníKlíč_TestUloženéHodnoty()
 		{
 			LicenčníKlíč.délkaKlíče = 10;
 			Assertion.AssertEquals(LicenčníKlíč.délkaKlíče, 10);

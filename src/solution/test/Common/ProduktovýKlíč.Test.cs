@@ -32,7 +32,7 @@ namespace ZallaDor.eSojka.Common
         }
 
         [Test]
-        public void AktivačníKlíč_TestUloženéHondoty()
+        public void ProduktovýKlíč_TestUloženéHodnoty()
         {
             ProduktovýKlíč.délkaKlíče = 6;
             Assertion.AssertEquals(ProduktovýKlíč.délkaKlíče, 6);

@@ -85,8 +85,8 @@ namespace ZallaDor.eSojka.Common.Test
 			Assertion.AssertEquals(prodej2, prodeje[1]);
 			Assertion.AssertEquals(prodej3, prodeje[2]);
 
-			Prodej[] prejePodleProduktu = db.NačtiProdeje(2);
-			Assertion.AssertEquals(2, prejePodleProduktu.Length);
+			Prodej[] prodejePodleProduktu = db.NačtiProdeje(2);
+			Assertion.AssertEquals(2, prodejePodleProduktu.Length);
 
 			Prodej prodej = db.NačtiProdej(new ProduktovýKlíč(
 				new byte[] {2,2,2,2,2}));
